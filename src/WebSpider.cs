@@ -67,7 +67,7 @@ public class analyze_Html : analyze
  
         public override IList<Url> GetUrlListByparseString(ref IList<Url> list,Url url, string InputString)
         {
-            list=GetUrlList(RegExFindHref, url, InputString);
+            foreach (Url found in GetUrlList(RegExFindHref, url, InputString)) list.Add(found);
             return list;
         }
 

@@ -42,10 +42,14 @@ public class SpiderTests
     {
         Dictionary<string, string> site = new Dictionary<string, string>
         {
-            ["/"] = "<a href=\"a/index.html\">a</a> <a href=\"#top\">t</a> <a href=\"mailto:x@y.z\">m</a> <a href=\"javascript:void(0)\">j</a>",
+            ["/"] = "<a href=\"a/index.html\">a</a> <a href=\"b/index.html\">b</a> <a href=\"c.html\">c</a>"
+                + " <a href=\"#top\">t</a> <a href=\"mailto:x@y.z\">m</a> <a href=\"javascript:void(0)\">j</a>",
             ["/a/index.html"] = "<a href=\"a1.html\">a1</a>",
             ["/a/a1.html"] = "<a href=\"a2.html\">a2</a>",
-            ["/a/a2.html"] = "end",
+            ["/a/a2.html"] = "<a href=\"a3.html\">a3</a>",
+            ["/b/index.html"] = "<a href=\"b1.html\">b1</a>",
+            ["/b/b1.html"] = "<a href=\"b2.html\">b2</a>",
+            ["/c.html"] = "<a href=\"c1.html\">c1</a>",
         };
         string root = FreeRoot();
         HttpListener listener = new HttpListener();
@@ -56,12 +60,14 @@ public class SpiderTests
             while (true)
             {
                 HttpListenerContext context = listener.GetContext();
-                context.Response.Close(Encoding.UTF8.GetBytes(site[context.Request.Url.AbsolutePath]), false);
+                context.Response.Close(Encoding.UTF8.GetBytes(site.GetValueOrDefault(context.Request.Url.AbsolutePath, "")), false);
             }
         });
         try
         {
-            Assert.Equal(new[] { root + "a/index.html", root + "a/a1.html" }, Crawl(root, "1"));
+            // a/a2.html is found only through a/a1.html, which is not the last page parsed in its round.
+            string[] pages = { "a/index.html", "b/index.html", "c.html", "a/a1.html", "a/a2.html", "b/b1.html", "b/b2.html", "c1.html" };
+            Assert.Equal(pages.Select(page => root + page).OrderBy(url => url), Crawl(root, "2").OrderBy(url => url));
             Assert.Empty(Crawl(FreeRoot(), "1"));
         }
         finally
