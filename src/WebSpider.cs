@@ -178,7 +178,7 @@ public class analyze_Html : analyze
                             {
                                 return absoluteUrl;
                             }
-                            return new Url(new Uri(new Uri(BaseUrl), url));
+                            return absoluteUrl;
                         }
 
                         BaseUrl = father_url.Get_url_link().AbsoluteUri;
@@ -280,6 +280,8 @@ public class Spider : ISpider
         {
            
                 bool isempty = false;
+                do
+                {
                 if (UrlList.Count == 0)
                 {
                     if (analyze.UrlList.Count > 0)
@@ -309,8 +311,8 @@ public class Spider : ISpider
                     }
 
                 }
-                if (!isempty)
-                    start();
+                }
+                while (!isempty);
         
 
         }

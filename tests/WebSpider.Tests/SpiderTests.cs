@@ -40,9 +40,12 @@ public class SpiderTests
     [Fact]
     public void Crawl_reports_each_page_within_depth_once()
     {
+        string root = FreeRoot();
+        string other = root.Replace("127.0.0.1", "localhost");
         Dictionary<string, string> site = new Dictionary<string, string>
         {
             ["/"] = "<a href=\"a/index.html\">a</a> <a href=\"b/index.html\">b</a> <a href=\"c.html\">c</a>"
+                + " <a href=\"" + other + "a/index.html\">a on another host</a>"
                 + " <a href=\"#top\">t</a> <a href=\"mailto:x@y.z\">m</a> <a href=\"javascript:void(0)\">j</a>",
             ["/a/index.html"] = "<a href=\"a1.html\">a1</a>",
             ["/a/a1.html"] = "<a href=\"a2.html\">a2</a>",
@@ -51,9 +54,9 @@ public class SpiderTests
             ["/b/b1.html"] = "<a href=\"b2.html\">b2</a>",
             ["/c.html"] = "<a href=\"c1.html\">c1</a>",
         };
-        string root = FreeRoot();
         HttpListener listener = new HttpListener();
         listener.Prefixes.Add(root);
+        listener.Prefixes.Add(other);
         listener.Start();
         Task.Run(() =>
         {
@@ -67,7 +70,8 @@ public class SpiderTests
         {
             // a/a2.html is found only through a/a1.html, which is not the last page parsed in its round.
             string[] pages = { "a/index.html", "b/index.html", "c.html", "a/a1.html", "a/a2.html", "b/b1.html", "b/b2.html", "c1.html" };
-            Assert.Equal(pages.Select(page => root + page).OrderBy(url => url), Crawl(root, "2").OrderBy(url => url));
+            // The other host's pages count their depth from the root too, so its a/a3.html is too deep to be found.
+            Assert.Equal(pages.Select(page => root + page).Concat(new[] { "a/index.html", "a/a1.html", "a/a2.html" }.Select(page => other + page)).OrderBy(url => url), Crawl(root, "2").OrderBy(url => url));
             Assert.Empty(Crawl(FreeRoot(), "1"));
         }
         finally
@@ -86,7 +90,7 @@ public class SpiderTests
 
         Assert.Equal(new[] { "http://127.0.0.1:9/rules/x.html", "http://127.0.0.1:9/y.html", "http://localhost:9/z.html", "http://127.0.0.1:9/rules/q.html?a=1&b=2" },
             links.Select(link => link.Get_url_link().ToString()));
-        Assert.Equal(new[] { 1, 1, 0, 1 }, links.Select(link => link.Get_current_depth()));
-        Assert.Equal(new[] { page, page, null, page }, links.Select(link => link.Get_father_url()));
+        Assert.Equal(new[] { 1, 1, 1, 1 }, links.Select(link => link.Get_current_depth()));
+        Assert.Equal(new[] { page, page, page, page }, links.Select(link => link.Get_father_url()));
     }
 }
