@@ -92,20 +92,20 @@ public class analyze_Html : analyze
                     continue;
                 }
                 url_link_string = HttpUtility.HtmlDecode(url_link_string);
-                Url url_Link_string = null;
+                Url found_url = null;
                 try
                 {
                  
-                    url_Link_string = ConvertToAbsoluteUrl(url_link_string, father_url);
+                    found_url = ConvertToAbsoluteUrl(url_link_string, father_url);
               
-                    if (url_Link_string != null)
+                    if (found_url != null)
                     {
-                        if (!isexist(url_Link_string))
+                        if (!isexist(found_url))
                         {
                             
-                            i++;
-                            foundUrls.Add(url_Link_string);
-                            Console.Write("\nUrl add:" + i + "-----" + url_Link_string.Get_url_link().ToString());
+                            url_count++;
+                            foundUrls.Add(found_url);
+                            Console.Write("\nUrl add:" + url_count + "-----" + found_url.Get_url_link().ToString());
                         }
                     }
                 }
@@ -119,7 +119,7 @@ public class analyze_Html : analyze
 
 
         }
-        private int i=0;
+        private int url_count=0;
         private bool isexist(Url url)
         {
             try
@@ -241,20 +241,20 @@ public class Spider : ISpider
             try
             {
                 
-                System.Net.WebRequest weBRequestobj = System.Net.WebRequest.Create(url);
+                System.Net.WebRequest webRequestobj = System.Net.WebRequest.Create(url);
               
-                System.Net.WebResponse weBResponseobj = weBRequestobj.GetResponse();
-                System.IO.Stream streamResponseobject = weBResponseobj.GetResponseStream();
+                System.Net.WebResponse webResponseobj = webRequestobj.GetResponse();
+                System.IO.Stream streamResponseobject = webResponseobj.GetResponseStream();
            
                 System.IO.StreamReader streamReader = new System.IO.StreamReader(streamResponseobject, System.Text.Encoding.Default);
 
-                string serResult = streamReader.ReadToEnd();
+                string result = streamReader.ReadToEnd();
              
                 streamResponseobject.Close();
                
                 streamReader.Close();
 
-                return serResult;
+                return result;
             }
 
             catch (Exception)
@@ -319,12 +319,12 @@ public class Spider : ISpider
 
 
 
-        private IList<Url> ListCopy(IList<Url> url)
+        private IList<Url> ListCopy(IList<Url> list)
         {
             IList<Url> copy = new List<Url>();
-            for (int i = 0; i < url.Count; i++)
+            for (int i = 0; i < list.Count; i++)
             {
-                copy.Add(url[i]);
+                copy.Add(list[i]);
             }
             return copy;   
         }
