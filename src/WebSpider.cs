@@ -132,11 +132,10 @@ public class analyze_Html : analyze
                     }
                     isexist(url.Get_father_url());
                 }
-                Url url_link = url;
                
-                if (rooturl.GetInstance().Inrootlist(new Url(new Uri(url_link.Get_url_link().AbsoluteUri))))
+                if (rooturl.GetInstance().Inrootlist(new Url(new Uri(url.Get_url_link().AbsoluteUri))))
                     return true;
-                rooturl.GetInstance().add(new Url(new Uri(url_link.Get_url_link().AbsoluteUri)));
+                rooturl.GetInstance().add(new Url(new Uri(url.Get_url_link().AbsoluteUri)));
                 return false;
             }
             catch (Exception)
