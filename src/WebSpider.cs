@@ -173,10 +173,6 @@ public class analyze_Html : analyze
                         {
                             BaseUrl = father_url.Get_url_link().AbsoluteUri;
                             absoluteUrl = new Url(father_url, father_url.Get_current_depth() + 1, new Uri(new Uri(BaseUrl), url));
-                            if (absoluteUrl.Get_url_link().Host == father_url.Get_url_link().Host)
-                            {
-                                return absoluteUrl;
-                            }
                             return absoluteUrl;
                         }
 
